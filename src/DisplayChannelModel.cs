@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Web.Mvc;
-using EPiServer.Core;
 using EPiServer.Personalization.VisitorGroups;
 using EPiServer.ServiceLocation;
 using EPiServer.Web;

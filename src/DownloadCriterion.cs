@@ -7,7 +7,6 @@
 using System;
 using System.Security.Principal;
 using System.Web;
-using EPiServer.Construction;
 using EPiServer.Logging;
 using EPiServer.Personalization.VisitorGroups;
 using EPiServer.ServiceLocation;

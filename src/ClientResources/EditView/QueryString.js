@@ -1,0 +1,5 @@
+// Editor script of the QueryString criterion, loaded by the host's criterion editor from the ScriptUrl;
+// the editor's own widgets for the model's properties are used as they are.
+define([], function () {
+    return {};
+});

@@ -97,8 +97,8 @@ namespace EPiServer.VisitorGroupsCriteriaPack
                 return false;
             }
 
-            // A segment equal to the model's is passed over; a differing segment fails GT when it
-            // is smaller and fails LT when it is larger, and otherwise the walk continues.
+            // A segment equal to the model's is passed over; the first differing segment decides:
+            // it fails GT when it is smaller and LT when it is larger, and passes otherwise.
             for (int i = 0; i < requestSegments.Length; i++)
             {
                 if (currentSegments[i] != requestSegments[i])
@@ -111,9 +111,10 @@ namespace EPiServer.VisitorGroupsCriteriaPack
                     {
                         return false;
                     }
+                    return true;
                 }
             }
-            // Reached when no differing segment failed its condition.
+            // Reached when every compared segment is equal.
             return true;
         }
         #endregion

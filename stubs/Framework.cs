@@ -68,8 +68,6 @@ namespace EPiServer.Framework.Initialization
             }
         }
 
-        public IEnumerable<IInitializableModule> Modules => _modules;
-
         private void Add(Type type)
         {
             if (_modules.Any(module => module.GetType() == type))

@@ -94,17 +94,10 @@ namespace EPiServer.Web.Routing
 
 namespace EPiServer.Web.Hosting
 {
-    /// <summary>Holds its name and settings only: the pack's one caller is never run.</summary>
+    /// <summary>Only its constructor: the pack's one caller is never run.</summary>
     public class VirtualPathNonUnifiedProvider : VirtualPathProvider
     {
-        public VirtualPathNonUnifiedProvider(string name, NameValueCollection configParameters)
-        {
-            Name = name;
-            ConfigParameters = configParameters;
-        }
-
-        public string Name { get; }
-        public NameValueCollection ConfigParameters { get; }
+        public VirtualPathNonUnifiedProvider(string name, NameValueCollection configParameters) { }
     }
 }
 

@@ -52,7 +52,7 @@ namespace EPiServer.VisitorGroupsCriteriaPack
            
             // The browser name comes from the request's browser capabilities and is tried first;
             // the raw user agent is the fallback.
-            var browser = httpContext.Request.Browser.Browser;;
+            var browser = httpContext.Request.Browser.Browser;
             var userAgent = httpContext.Request.UserAgent;
 
             // The OS test runs first, and the browser tests are skipped when it fails; the

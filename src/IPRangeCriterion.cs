@@ -86,28 +86,28 @@ namespace EPiServer.VisitorGroupsCriteriaPack
             }
 
             const char separator = '.';
-            var currentSegments = actualIP.ToString().Split(separator).Select(s => Int32.Parse(s)).ToArray();
+            var actualSegments = actualIP.ToString().Split(separator).Select(s => Int32.Parse(s)).ToArray();
             // Int32.Parse throws if a model value has a non-numeric segment; a model value with
             // fewer segments compares only those segments.
-            var requestSegments = Model.IP.Split(separator).Select(s => Int32.Parse(s)).ToArray();
+            var targetSegments = Model.IP.Split(separator).Select(s => Int32.Parse(s)).ToArray();
             // A resolved IPv4 address always has four segments, so this rejects only a model value
             // with more than four.
-            if (currentSegments.Length < requestSegments.Length)
+            if (actualSegments.Length < targetSegments.Length)
             {
                 return false;
             }
 
             // A segment equal to the model's is passed over; the first differing segment decides:
             // it fails GT when it is smaller and LT when it is larger, and passes otherwise.
-            for (int i = 0; i < requestSegments.Length; i++)
+            for (int i = 0; i < targetSegments.Length; i++)
             {
-                if (currentSegments[i] != requestSegments[i])
+                if (actualSegments[i] != targetSegments[i])
                 {
-                    if ((Model.Condition == IPCompareCondition.GT) && currentSegments[i] < requestSegments[i])
+                    if ((Model.Condition == IPCompareCondition.GT) && actualSegments[i] < targetSegments[i])
                     {
                         return false;
                     }
-                    if ((Model.Condition == IPCompareCondition.LT) && currentSegments[i] > requestSegments[i])
+                    if ((Model.Condition == IPCompareCondition.LT) && actualSegments[i] > targetSegments[i])
                     {
                         return false;
                     }

@@ -1,5 +1,5 @@
 /*
- * The host's part of the jobs and no more, since the host CMS itself can't be had here. It sets up
+ * The host's part for the pack and no more, since the host CMS itself can't be had here. It sets up
  * the site (display channels, forms, services, language file), runs the pack's initialization
  * modules, lists its criteria, shows a criterion's editor options, binds and validates a model as
  * the editor does on save, and sends a visit's requests through a real System.Web HttpContext,

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+    /// <summary>The rules, branches and error paths that the features rest on.</summary>
     public class RuleTests
     {
         private const string Home = "url=http://localhost/";
@@ -59,9 +59,9 @@ namespace Tests
         [Fact]
         public void SubmittedFormIgnoresOtherFormsAndHasNotSubmittedFailsOnTheFormCookie()
         {
-            string[] settings(string status) => new[] { "XFormCriterion", "SubmissionStatus=" + status, "SelectedXForm=" + JobTests.Form };
+            string[] settings(string status) => new[] { "XFormCriterion", "SubmissionStatus=" + status, "SelectedXForm=" + FeatureTests.Form };
             Assert.Equal("False False", Host.Matches("url=http://localhost/ | post=22222222-2222-2222-2222-222222222222\n" + Home, settings("HasSubmitted")));
-            Assert.Equal("False", Host.Matches($"url=http://localhost/ | cookie=FormCookie={JobTests.Form}=1", settings("HasNotSubmitted")));
+            Assert.Equal("False", Host.Matches($"url=http://localhost/ | cookie=FormCookie={FeatureTests.Form}=1", settings("HasNotSubmitted")));
         }
     }
 }

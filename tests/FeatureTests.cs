@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>One test a job of the pack, each run as the host runs it.</summary>
-    public class JobTests
+    /// <summary>One test per feature of the pack, each run as the host runs it.</summary>
+    public class FeatureTests
     {
         public const string Form = "11111111-1111-1111-1111-111111111111";
 
